@@ -44,6 +44,13 @@ public class CrystalGrenade : Entity {
         this.Path = new SimpleCurve(pos, target, bezierPoint);
     }
 
+    /// <summary>
+    /// From a level: the target is the first node and the curve point the second.
+    /// </summary>
+    public CrystalGrenade(EntityData data, Vector2 offset)
+        : this(data.Position + offset, data.Nodes[0] + offset, data.Nodes[1] + offset, data.Float("speed", 200f)) {
+    }
+
     public override void Update() {
         base.Update();
         // Once the timer reaches MoveTime the grenade blows up and removes itself, so it never

@@ -21,7 +21,7 @@ public class CrystalLightning : Entity {
     private float age = 0f;
     private float Fade = 0f;
 
-    public CrystalLightning(Vector2 pos, float lifespan) : base(pos) {
+    public CrystalLightning(Vector2 pos, float lifespan = 0.2f) : base(pos) {
         this.electricityColorsLerped = new Color[this.electricityColors.Length];
         this.lifespan = lifespan;
     }

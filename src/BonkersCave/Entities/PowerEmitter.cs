@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using static Celeste.Mod.BonkersCave.Boss.BossPuppetGhost;
 
 namespace Celeste.Mod.BonkersCave.Entities;
 
@@ -242,6 +241,15 @@ public partial class PowerEmitter : Entity
         yield return FadeTime;
         yield return Delay;
         SceneAs<Level>().Add(PowerWave.SmallDown(Position));
+        lifespan = aliveTime + FadeTime;
+    }
+
+    private IEnumerator ShockwaveSideRou()
+    {
+        yield return FadeTime;
+        yield return Delay;
+        SceneAs<Level>().Add(new PowerWave(Position, Vector2.UnitX, 48));
+        SceneAs<Level>().Add(new PowerWave(Position, -Vector2.UnitX, 48));
         lifespan = aliveTime + FadeTime;
     }
 

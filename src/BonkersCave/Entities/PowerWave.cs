@@ -31,8 +31,11 @@ public class PowerWave : Entity {
         return new PowerWave(pos, Vector2.UnitY, 48, false);
     }
 
-    public PowerWave(Vector2 pos, Vector2 dir, int width, bool silent = false) : base(pos) {
+    /// <param name="top">The wave stands on pos instead of being centred on it.</param>
+    public PowerWave(Vector2 pos, Vector2 dir, int width, bool silent = false, bool top = false) : base(pos) {
         Depth = 2000;
+        if (top)
+            Position.Y -= width / 2f;
         this.width = width;
         this.silent = silent;
 
