@@ -99,6 +99,7 @@ namespace Celeste.Mod.BonkersCave.Boss
 
             this.OnBreak = onBreak;
             this.health = health;
+            OnDashCollide = OnDashed;
 
             this.moveBasePos = Calc.Floor(position);
             this.moveBaseSpeed = this.pieceSpeed = Vector2.Zero;

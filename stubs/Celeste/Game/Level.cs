@@ -44,7 +44,7 @@ public class Level : Scene
             "solid" => new Solid(at, data.Width, data.Height, true),
             "dashBlock" => new DashBlock(at, data.Char("tiletype", '3'), data.Width, data.Height,
                 false, true, true, new EntityID(data.Level.Name, data.ID)),
-            "crystalStaticSpinner" => new CrystalStaticSpinner(at),
+            "crystalStaticSpinner" => new CrystalStaticSpinner(data, offset),
             _ => Everest.CreateEntity(data, offset),
         };
         if (entity == null)

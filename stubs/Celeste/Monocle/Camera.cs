@@ -5,14 +5,6 @@ namespace Monocle;
 
 public class Camera
 {
-    public Camera()
-    {
-    }
-
-    public Camera(int width, int height)
-    {
-    }
-
     public Vector2 Position { get; set; }
 
     public float X

@@ -70,10 +70,6 @@ public class ComponentList : IEnumerable<Component>
         this.entity = entity;
     }
 
-    public int Count => components.Count;
-
-    public Component this[int index] => components[index];
-
     public void Add(Component component)
     {
         if (component == null || components.Contains(component))
