@@ -38,8 +38,6 @@ public abstract class Collider
     }
 
     public Vector2 AbsolutePosition => Entity == null ? Position : Entity.Position + Position;
-    public float AbsoluteX => AbsolutePosition.X;
-    public float AbsoluteY => AbsolutePosition.Y;
     public float AbsoluteLeft => (Entity?.X ?? 0f) + Left;
     public float AbsoluteRight => (Entity?.X ?? 0f) + Right;
     public float AbsoluteTop => (Entity?.Y ?? 0f) + Top;

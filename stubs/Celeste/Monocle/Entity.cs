@@ -102,12 +102,6 @@ public class Entity
         set { CenterX = value.X; CenterY = value.Y; }
     }
 
-    public Vector2 TopLeft
-    {
-        get => new Vector2(Left, Top);
-        set { Left = value.X; Top = value.Y; }
-    }
-
     public Vector2 TopCenter
     {
         get => new Vector2(CenterX, Top);
@@ -120,34 +114,10 @@ public class Entity
         set { Right = value.X; Top = value.Y; }
     }
 
-    public Vector2 CenterLeft
-    {
-        get => new Vector2(Left, CenterY);
-        set { Left = value.X; CenterY = value.Y; }
-    }
-
-    public Vector2 CenterRight
-    {
-        get => new Vector2(Right, CenterY);
-        set { Right = value.X; CenterY = value.Y; }
-    }
-
-    public Vector2 BottomLeft
-    {
-        get => new Vector2(Left, Bottom);
-        set { Left = value.X; Bottom = value.Y; }
-    }
-
     public Vector2 BottomCenter
     {
         get => new Vector2(CenterX, Bottom);
         set { CenterX = value.X; Bottom = value.Y; }
-    }
-
-    public Vector2 BottomRight
-    {
-        get => new Vector2(Right, Bottom);
-        set { Right = value.X; Bottom = value.Y; }
     }
 
     // ---- Scene life cycle ----
@@ -325,15 +295,5 @@ public class Entity
         List<Entity> result = CollideAll<T>();
         Position = old;
         return result;
-    }
-
-    public bool CollidePoint(Vector2 point)
-    {
-        return collider != null && collider.Collide(point);
-    }
-
-    public bool CollideLine(Vector2 from, Vector2 to)
-    {
-        return collider != null && collider.Collide(from, to);
     }
 }

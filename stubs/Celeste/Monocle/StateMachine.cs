@@ -50,12 +50,6 @@ public class StateMachine : Component
         }
     }
 
-    /// <summary>Enters the state even if it is the current one.</summary>
-    public void ForceState(int toState)
-    {
-        Enter(toState);
-    }
-
     private void Enter(int toState)
     {
         ChangedStates = true;

@@ -13,7 +13,6 @@ public class VirtualButton
 
     public bool Pressed => down && !wasDown;
 
-    public bool Released => !down && wasDown;
 
     /// <summary>Called once a frame with whether the button is held this frame.</summary>
     public void SetDown(bool down)

@@ -41,7 +41,6 @@ public class Atlas
     public string Directory { get; }
 
     /// <summary>Paths of the PNGs read from Directory.</summary>
-    public IEnumerable<string> ModPaths => modTextures.Keys;
 
     public MTexture this[string id]
     {

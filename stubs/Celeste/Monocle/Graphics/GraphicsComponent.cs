@@ -22,17 +22,4 @@ public abstract class GraphicsComponent : Component
         get => (Effects & SpriteEffects.FlipHorizontally) != 0;
         set => Effects = value ? Effects | SpriteEffects.FlipHorizontally : Effects & ~SpriteEffects.FlipHorizontally;
     }
-
-    public bool FlipY
-    {
-        get => (Effects & SpriteEffects.FlipVertically) != 0;
-        set => Effects = value ? Effects | SpriteEffects.FlipVertically : Effects & ~SpriteEffects.FlipVertically;
-    }
-
-    /// <summary>Where it would be drawn: the entity's position plus this component's Position.</summary>
-    public Vector2 RenderPosition
-    {
-        get => (Entity?.Position ?? Vector2.Zero) + Position;
-        set => Position = value - (Entity?.Position ?? Vector2.Zero);
-    }
 }

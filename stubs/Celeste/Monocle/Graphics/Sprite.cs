@@ -44,7 +44,6 @@ public class Sprite : Image
 
     public int CurrentAnimationFrame { get; private set; }
 
-    public int CurrentAnimationTotalFrames => currentAnimation?.Frames.Length ?? 0;
 
     public bool Animating { get; private set; }
 
@@ -81,12 +80,6 @@ public class Sprite : Image
             animationTimer = 0f;
         }
         Texture = animation.Frames[CurrentAnimationFrame];
-    }
-
-    /// <summary>Stops on the current frame; OnFinish is not called.</summary>
-    public void Stop()
-    {
-        Animating = false;
     }
 
     public override void Update()
