@@ -11,31 +11,19 @@ public abstract class Collider
 
     public virtual Entity Entity { get; set; }
 
-    public abstract float Width { get; set; }
-    public abstract float Height { get; set; }
-    public abstract float Left { get; set; }
-    public abstract float Top { get; set; }
-    public abstract float Right { get; set; }
-    public abstract float Bottom { get; set; }
+    public abstract float Width { get; }
+    public abstract float Height { get; }
+    public abstract float Left { get; }
+    public abstract float Top { get; }
+    public abstract float Right { get; }
+    public abstract float Bottom { get; }
 
-    public float CenterX
-    {
-        get => Left + Width / 2f;
-        set => Left = value - Width / 2f;
-    }
+    public float CenterX => Left + Width / 2f;
 
-    public float CenterY
-    {
-        get => Top + Height / 2f;
-        set => Top = value - Height / 2f;
-    }
+    public float CenterY => Top + Height / 2f;
 
     /// <summary>The centre relative to the entity.</summary>
-    public Vector2 Center
-    {
-        get => new Vector2(CenterX, CenterY);
-        set { CenterX = value.X; CenterY = value.Y; }
-    }
+    public Vector2 Center => new Vector2(CenterX, CenterY);
 
     public Vector2 AbsolutePosition => Entity == null ? Position : Entity.Position + Position;
     public float AbsoluteLeft => (Entity?.X ?? 0f) + Left;
@@ -152,12 +140,12 @@ public class Hitbox : Collider
         Position = new Vector2(x, y);
     }
 
-    public override float Width { get => width; set => width = value; }
-    public override float Height { get => height; set => height = value; }
-    public override float Left { get => Position.X; set => Position.X = value; }
-    public override float Top { get => Position.Y; set => Position.Y = value; }
-    public override float Right { get => Position.X + width; set => Position.X = value - width; }
-    public override float Bottom { get => Position.Y + height; set => Position.Y = value - height; }
+    public override float Width => width;
+    public override float Height => height;
+    public override float Left => Position.X;
+    public override float Top => Position.Y;
+    public override float Right => Position.X + width;
+    public override float Bottom => Position.Y + height;
 
     public override bool Collide(Vector2 point)
         => RectPoint(AbsoluteLeft, AbsoluteTop, AbsoluteRight, AbsoluteBottom, point);
@@ -189,12 +177,12 @@ public class Circle : Collider
         Position = new Vector2(x, y);
     }
 
-    public override float Width { get => Radius * 2f; set => Radius = value / 2f; }
-    public override float Height { get => Radius * 2f; set => Radius = value / 2f; }
-    public override float Left { get => Position.X - Radius; set => Position.X = value + Radius; }
-    public override float Top { get => Position.Y - Radius; set => Position.Y = value + Radius; }
-    public override float Right { get => Position.X + Radius; set => Position.X = value - Radius; }
-    public override float Bottom { get => Position.Y + Radius; set => Position.Y = value - Radius; }
+    public override float Width => Radius * 2f;
+    public override float Height => Radius * 2f;
+    public override float Left => Position.X - Radius;
+    public override float Top => Position.Y - Radius;
+    public override float Right => Position.X + Radius;
+    public override float Bottom => Position.Y + Radius;
 
     public override bool Collide(Vector2 point)
         => Vector2.DistanceSquared(AbsolutePosition, point) < Radius * Radius;
@@ -238,32 +226,12 @@ public class ColliderList : Collider
         }
     }
 
-    public override float Width { get => Right - Left; set => throw new NotSupportedException(); }
-    public override float Height { get => Bottom - Top; set => throw new NotSupportedException(); }
-
-    public override float Left
-    {
-        get => Min(c => c.Left);
-        set => Shift(value - Left, 0f);
-    }
-
-    public override float Top
-    {
-        get => Min(c => c.Top);
-        set => Shift(0f, value - Top);
-    }
-
-    public override float Right
-    {
-        get => Max(c => c.Right);
-        set => Shift(value - Right, 0f);
-    }
-
-    public override float Bottom
-    {
-        get => Max(c => c.Bottom);
-        set => Shift(0f, value - Bottom);
-    }
+    public override float Width => Right - Left;
+    public override float Height => Bottom - Top;
+    public override float Left => Min(c => c.Left);
+    public override float Top => Min(c => c.Top);
+    public override float Right => Max(c => c.Right);
+    public override float Bottom => Max(c => c.Bottom);
 
     private float Min(Func<Collider, float> get)
     {
@@ -283,12 +251,6 @@ public class ColliderList : Collider
         foreach (Collider collider in colliders)
             result = Math.Max(result, get(collider));
         return result;
-    }
-
-    private void Shift(float x, float y)
-    {
-        foreach (Collider collider in colliders)
-            collider.Position += new Vector2(x, y);
     }
 
     private bool Any(Func<Collider, bool> test)

@@ -84,41 +84,17 @@ public class Entity
         set => Y = collider == null ? value : value - collider.Bottom;
     }
 
-    public float CenterX
-    {
-        get => collider == null ? X : X + collider.CenterX;
-        set => X = collider == null ? value : value - collider.CenterX;
-    }
+    public float CenterX => collider == null ? X : X + collider.CenterX;
 
-    public float CenterY
-    {
-        get => collider == null ? Y : Y + collider.CenterY;
-        set => Y = collider == null ? value : value - collider.CenterY;
-    }
+    public float CenterY => collider == null ? Y : Y + collider.CenterY;
 
-    public Vector2 Center
-    {
-        get => new Vector2(CenterX, CenterY);
-        set { CenterX = value.X; CenterY = value.Y; }
-    }
+    public Vector2 Center => new Vector2(CenterX, CenterY);
 
-    public Vector2 TopCenter
-    {
-        get => new Vector2(CenterX, Top);
-        set { CenterX = value.X; Top = value.Y; }
-    }
+    public Vector2 TopCenter => new Vector2(CenterX, Top);
 
-    public Vector2 TopRight
-    {
-        get => new Vector2(Right, Top);
-        set { Right = value.X; Top = value.Y; }
-    }
+    public Vector2 TopRight => new Vector2(Right, Top);
 
-    public Vector2 BottomCenter
-    {
-        get => new Vector2(CenterX, Bottom);
-        set { CenterX = value.X; Bottom = value.Y; }
-    }
+    public Vector2 BottomCenter => new Vector2(CenterX, Bottom);
 
     // ---- Scene life cycle ----
 
