@@ -192,14 +192,7 @@ public class Entity
 
     public bool CollideCheck<T>() where T : Entity
     {
-        if (Scene == null || collider == null)
-            return false;
-        foreach (Entity other in Scene.Tracker.GetEntities<T>())
-        {
-            if (CollideCheck(other))
-                return true;
-        }
-        return false;
+        return CollideFirst<T>() != null;
     }
 
     public bool CollideCheck<T>(Vector2 at) where T : Entity
