@@ -22,8 +22,9 @@ public class BossBeam : Entity
     private const float FireTime = 0.35f;
     private const float TurnSpeed = MathF.PI / 2f;
     private const float Length = 2000f;
+    // Half the width of the Huge beam, the only variant.
+    private const float HalfWidth = 8f;
 
-    private readonly float halfWidth;
     private Player target;
     private float angle;
     private float timer = 0f;
@@ -33,15 +34,14 @@ public class BossBeam : Entity
 
     private Vector2 Direction => Calc.AngleToVector(angle, 1f);
 
-    private BossBeam(Vector2 position, Variant variant) : base(position)
+    private BossBeam(Vector2 position) : base(position)
     {
         Depth = -8500;
-        halfWidth = variant == Variant.Huge ? 8f : 4f;
     }
 
     public static BossBeam Create(Scene scene, Vector2 position, Variant variant)
     {
-        return new BossBeam(position, variant);
+        return new BossBeam(position);
     }
 
     public BossBeam Aim(Player player)
@@ -106,7 +106,7 @@ public class BossBeam : Entity
         Player player = Scene.Tracker.GetEntity<Player>();
         if (player is null || player.Dead || player.Collider is null)
             return;
-        Vector2 side = Calc.TurnRight(Direction) * halfWidth;
+        Vector2 side = Calc.TurnRight(Direction) * HalfWidth;
         Vector2 end = Position + Direction * Length;
         for (int i = -1; i <= 1; i++) {
             if (player.Collider.Collide(Position + side * i, end + side * i)) {
@@ -125,7 +125,7 @@ public class BossBeam : Entity
             return;
         }
         Vector2 side = Calc.TurnRight(Direction);
-        for (float o = -halfWidth; o <= halfWidth; o += 1f)
+        for (float o = -HalfWidth; o <= HalfWidth; o += 1f)
             Draw.Line(Position + side * o, end + side * o, Color.White);
     }
 }
