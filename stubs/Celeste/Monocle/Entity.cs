@@ -197,11 +197,7 @@ public class Entity
 
     public bool CollideCheck<T>(Vector2 at) where T : Entity
     {
-        Vector2 old = Position;
-        Position = at;
-        bool result = CollideCheck<T>();
-        Position = old;
-        return result;
+        return CollideFirst<T>(at) != null;
     }
 
     /// <summary>Whether a T not touched now would be touched at the given position.</summary>
