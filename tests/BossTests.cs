@@ -169,4 +169,16 @@ public class BossTests
         Assert.Equal(1, run.CountTraced("log: ======= Node State ======="));
         Assert.True(run.Traced("Node 'head' - at"));
     }
+
+    [Fact]
+    public void InDebugModeKeyZeroStunsTheBossForOneDash()
+    {
+        LevelRun run = Arena(debugVisuals: true);
+        BossBonker boss = StartFight(run);
+        Assert.Equal(Opener, boss.StateMachine.State);
+        run.File.Input.Add(new InputEntry { From = run.Frame, To = run.Frame, Keys = { Microsoft.Xna.Framework.Input.Keys.D0 } });
+        run.StepUntil(() => boss.StateMachine.State == Stunned, 5);
+        DashIntoBoss(run, boss, Shelter);
+        Assert.True(run.Session.GetFlag(Phase(1)));
+    }
 }

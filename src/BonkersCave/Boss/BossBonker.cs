@@ -267,7 +267,7 @@ namespace Celeste.Mod.BonkersCave.Boss
                 {
                     if (NumKey[0].Pressed)
                     {
-                        StateMachine.state = stStunned;
+                        StateMachine.State = stStunned;
                     }
                     else if (NumKey[1].Pressed)
                     {

@@ -127,7 +127,8 @@ public class Level : Scene
 public class Session
 {
     public HashSet<string> Flags = new();
-    public int Dashes = 1;
+    /// <summary>Dashes begun this session; a respawn keeps the session and the count.</summary>
+    public int Dashes;
     public PlayerInventory Inventory = PlayerInventory.Default;
     public float LightingAlphaAdd;
 

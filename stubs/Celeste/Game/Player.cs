@@ -196,6 +196,8 @@ public class Player : Actor
     private void DashBeginBody()
     {
         Dashes = Math.Max(0, Dashes - 1);
+        if (Scene is Level level && level.Session != null)
+            level.Session.Dashes++;
         dashTimer = DashTime;
         dashAttackTimer = DashAttackTime;
         dashCooldownTimer = DashCooldown;

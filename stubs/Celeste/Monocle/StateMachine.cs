@@ -14,8 +14,7 @@ public class StateMachine : Component
     private readonly List<Action> ends;
     private readonly Coroutine currentCoroutine;
 
-    /// <summary>The current state; writing it directly skips end, begin and the coroutine.</summary>
-    public int state;
+    private int state;
 
     /// <summary>While true, setting State does nothing.</summary>
     public bool Locked;
