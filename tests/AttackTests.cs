@@ -38,6 +38,19 @@ public class AttackTests
     }
 
     [Fact]
+    public void AnExplosionsSwirlKeepsItsDoubleSizeUntilItGoesOff()
+    {
+        LevelRun run = Levels.Start(Levels.Floor + "," + Player);
+        run.Step();
+        PowerEmitter emitter = new(new(40, 100), PowerEmitter.AttackPattern.MediumExplosion);
+        run.Level.Add(emitter);
+        run.StepUntil(() => emitter.Components.Get<Monocle.Sprite>() != null, 90);
+        run.Step();
+        Assert.Equal(new Vector2(2f), emitter.Components.Get<Monocle.Sprite>().Scale);
+        run.StepUntil(() => run.Traced("added Shockwave"), 120);
+    }
+
+    [Fact]
     public void TopPowerWaveRunsAlongTheFloorAndKillsThePlayerOnIt()
     {
         LevelRun run = Levels.Start(Levels.Floor + "," + Player);

@@ -83,6 +83,8 @@ public class BlockTests
             mover.MoveTo(new Vector2(260, 56), 0.5f, BossBlock.MoveType.Linear);
             run.Steps(40);
             Assert.Equal(rule == "break", other.Broken);
+            // A block the mover overlaps over several pixel steps breaks once.
+            Assert.Equal(rule == "break" ? 1 : 0, run.CountTraced("wall_break_stone"));
             Assert.Equal(rule == "collide" ? 84 : 260, mover.X);
             PowerCrystal crystal = run.Level.Tracker.GetEntity<PowerCrystal>();
             Assert.Equal(rule == "collide" ? 4 : 1, ((Monocle.ColliderList)crystal.Collider).colliders.Length);
@@ -107,5 +109,38 @@ public class BlockTests
         Assert.True(impact.Broken);
         Assert.True(finish.Broken);
         Assert.Equal(76, finish.Y);
+    }
+
+    [Fact]
+    public void JumpThrusAreCrossedGoingUpAndLandedOnGoingDown()
+    {
+        LevelRun run = Levels.Start(Spawner("mover", 0, 100, """, "immediate": true"""));
+        run.Step();
+        run.Level.Add(new JumpThru(new Vector2(0, 80), 64, true));
+        BossBlock mover = Block(run, "mover");
+        mover.BreakOthersOnCollide = true;
+        mover.MoveTo(new Vector2(16, 40), 0.5f, BossBlock.MoveType.Linear);
+        run.Steps(40);
+        Assert.Equal(40, mover.Y);
+        mover.MoveTo(new Vector2(16, 140), 0.5f, BossBlock.MoveType.Linear);
+        run.Steps(40);
+        Assert.Equal(80, mover.Bottom);
+    }
+
+    [Fact]
+    public void ABlockHeldAgainstASolidPlaysItsImpactOnce()
+    {
+        LevelRun run = Levels.Start(Levels.Floor + "," + Spawner("slam", 64, 20, """, "immediate": true""") + ","
+            + """{ "name": "player", "x": 200, "y": 160 }""");
+        run.Step();
+        BossBlock slam = Block(run, "slam");
+        slam.SlamDirection(Vector2.UnitY * 16f, 0.5f);
+        run.Steps(40);
+        Assert.Equal(1, run.CountTraced("fallblock_impact"));
+        // Following a point below the floor keeps the block pressed on it every frame.
+        slam.Follow(run.Player, new Rectangle(80, 240, 0, 0), 0.25f);
+        run.Steps(30);
+        Assert.Equal(160, slam.Bottom);
+        Assert.Equal(1, run.CountTraced("fallblock_impact"));
     }
 }

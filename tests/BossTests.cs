@@ -102,6 +102,11 @@ public class BossTests
     {
         LevelRun run = Arena();
         BossBonker boss = StartFight(run);
+        // Left undashed, a stun ends after 5 s of game time with the dashable part closed again.
+        Stun(run, boss);
+        run.StepUntil(() => boss.StateMachine.State == Idle, 600);
+        Assert.False(boss.Sprite.DashablePart.Collidable);
+        Assert.False(run.Session.GetFlag(Phase(1)));
         Stun(run, boss);
         DashIntoBoss(run, boss, Shelter);
 

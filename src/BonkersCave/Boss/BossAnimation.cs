@@ -1394,10 +1394,10 @@ namespace Celeste.Mod.BonkersCave.Boss {
         /// </summary>
         private static string GetFloorBlockNearestPlayerX(Level level, out float xPos) {
             var player = level.Tracker.GetEntity<Player>();
-            // A missing or dead player yields floor_mid with xPos 0, not the level centre. The
-            // caller writes xPos straight into the boss's X.
+            // A missing or dead player yields floor_mid at the level centre. The caller writes
+            // xPos straight into the boss's X.
             if (player?.Dead ?? true) {
-                xPos = 0;
+                xPos = level.Bounds.Center.X;
                 return "floor_mid";
             }
             float extreme = level.Bounds.Center.X;

@@ -224,6 +224,9 @@ namespace Celeste.Mod.BonkersCave.Boss
         }
         public void Break(Player p, bool playsound, bool doVFX=true, bool killPlayerIfRiding=false, bool makeDebris=true)
         {
+            // A block breaks once; a move that still overlaps it on a later pixel step, or an
+            // impact followed by the move's end, finds it broken already.
+            if (Broken) return;
             // Set first so OnMoveCollide, OnDashed and re-entry through OnBreak see the block as
             // broken.
             Broken = true;
@@ -319,9 +322,9 @@ namespace Celeste.Mod.BonkersCave.Boss
         {
             // lastMoveCollided keeps repeated blocked frames from replaying sound, shake and flash
             // until a move goes through without a hit.
-            if (Broken || lastMoveCollided) return;
-
+            if (Broken) return;
             thisMoveCollided = true;
+            if (lastMoveCollided) return;
             lastMoveCollided = true;
 
             if(PieceMoveType == MoveType.Slam)
@@ -566,9 +569,9 @@ namespace Celeste.Mod.BonkersCave.Boss
             Platform exactHit = null;
             while (moveV != 0)
             {
-                // Platform instead of Solid, so collision checks run against JumpThru too. The
-                // Cast to Solid further down assumes every hit is a Solid.
-                IEnumerable<Platform> hits = CollideAll<Platform>(Position + Vector2.UnitY * sign).Cast<Platform>();
+                // Solids only; a jump-through is checked further down, and only when moving down
+                // into it from outside.
+                IEnumerable<Platform> hits = CollideAll<Solid>(Position + Vector2.UnitY * sign).Cast<Platform>();
                 if(thruDashBlocks)
                 {
                     foreach (Platform p in hits.Cast<Platform>())
@@ -576,9 +579,7 @@ namespace Celeste.Mod.BonkersCave.Boss
                         if (p is DashBlock)
                         {
                             DashBlock db = (DashBlock)p;
-                            // The break direction uses the sign on the X axis even for a vertical
-                            // move.
-                            db.Break(Center, Vector2.UnitX * sign, true, true);
+                            db.Break(Center, Vector2.UnitY * sign, true, true);
                             Level?.Shake(0.2f);
                             Input.Rumble(RumbleStrength.Light, RumbleLength.Medium);
                         }

@@ -349,8 +349,12 @@ namespace Celeste.Mod.BonkersCave.Boss
         private IEnumerator StStunned_Corou()
         {
             Animator.Do(BossAnimation.Stunned, 0.8f);
-            for (float timer = 5f; timer > 0f; timer += Engine.DeltaTime)
+            for (float timer = 5f; timer > 0f; timer -= Engine.DeltaTime)
                 yield return null;
+            // Left undashed for 5 s, the stun ends: the dashable part closes and the boss goes
+            // back to Idle and its attacks.
+            Sprite.DectivateCollidablePart();
+            StateMachine.State = stIdle;
         }
 
         /// <summary>

@@ -116,8 +116,10 @@ namespace Celeste.Mod.BonkersCave.Entities
             // Repeat grants do nothing while holding power, so the saved alpha is not overwritten
             // by the dimmed value.
             if (HasCrystalPower) return;
-            // Needs the level to have been recorded first, otherwise this throws.
-            lightAlpha = level.Lighting.Alpha;
+            // Needs the level to have been recorded first, otherwise this throws. While the light
+            // still fades back from the last power, the saved normal alpha is kept.
+            if (lightFadeLerp <= 0f)
+                lightAlpha = level.Lighting.Alpha;
             Active = true;
             HasCrystalPower = true;
             // Play sound

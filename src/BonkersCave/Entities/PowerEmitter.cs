@@ -137,7 +137,9 @@ public partial class PowerEmitter : Entity
         if (sprite is not null) {
             float lerp = GetFadeLerp();
             sprite.Color = Color.White * lerp;
-            sprite.Scale = Vector2.One * Ease.CubeOut(lerp);
+            // With no fade (the explosions), the scale their swirl was given is kept.
+            if (FadeTime > 0f)
+                sprite.Scale = Vector2.One * Ease.CubeOut(lerp);
         }
 
         if (lifespan > 0.0f && aliveTime >= lifespan) {

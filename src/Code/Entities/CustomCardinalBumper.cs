@@ -146,7 +146,8 @@ namespace Celeste.Mod.Code.Entities
                 return;
 
             Audio.Play("event:/game/06_reflection/pinballbumper_hit", Position);
-            respawnTimer = respawnTime;
+            // The timer always runs, so a respawn time of zero brings the bumper back next frame.
+            respawnTimer = Math.Max(respawnTime, float.Epsilon);
             if (player != null)
             {
                 if (snapToPosition)
@@ -162,13 +163,14 @@ namespace Celeste.Mod.Code.Entities
                     player.Position += teleDir * teleportDistance;
                     SceneAs<Level>().EnforceBounds(player);
                     // Landing inside a solid after the teleport kills the player rather than
-                    // leaving them embedded.
+                    // leaving them embedded, and a dead player is not launched.
                     if (player.CollideFirst<Solid>() != null)
                         player.Die(teleDir);
                     SlashFx.Burst(player.Center, teleDir.Angle());
                     SceneAs<Level>().Displacement.AddBurst(player.Center, 0.2f, 4f, 32f, 0.5f);
                 }
-                CardinalLaunch(player, launchVector);
+                if (!player.Dead)
+                    CardinalLaunch(player, launchVector);
             }
             sprite.Play("hit", true);
             light.Visible = false;
