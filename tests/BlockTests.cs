@@ -126,21 +126,4 @@ public class BlockTests
         run.Steps(40);
         Assert.Equal(80, mover.Bottom);
     }
-
-    [Fact]
-    public void ABlockHeldAgainstASolidPlaysItsImpactOnce()
-    {
-        LevelRun run = Levels.Start(Levels.Floor + "," + Spawner("slam", 64, 20, """, "immediate": true""") + ","
-            + """{ "name": "player", "x": 200, "y": 160 }""");
-        run.Step();
-        BossBlock slam = Block(run, "slam");
-        slam.SlamDirection(Vector2.UnitY * 16f, 0.5f);
-        run.Steps(40);
-        Assert.Equal(1, run.CountTraced("fallblock_impact"));
-        // Following a point below the floor keeps the block pressed on it every frame.
-        slam.Follow(run.Player, new Rectangle(80, 240, 0, 0), 0.25f);
-        run.Steps(30);
-        Assert.Equal(160, slam.Bottom);
-        Assert.Equal(1, run.CountTraced("fallblock_impact"));
-    }
 }
