@@ -74,28 +74,28 @@ namespace Celeste.Mod.Code.Entities
             anchor = Position;
             if (Wobble)
             {
-                Add((Component)(wobbleSine = new SineWave(0.44f, 0.0f).Randomize()));
+                Add(wobbleSine = new SineWave(0.44f, 0.0f).Randomize());
                 UpdatePosition();
             }
             // The solid body is 20 by 18; the four 1-pixel strips sit just outside it so a touch
             // registers on exactly one side.
-            Collider = (Collider)new Hitbox(20f, 18f, -10f, -8f);
-            Collider collider1 = (Collider)new Hitbox(1f, 20f, -11f, -10f);
-            Collider collider2 = (Collider)new Hitbox(1f, 20f, 10f, -10f);
-            Collider collider3 = (Collider)new Hitbox(20f, 1f, -10f, -11f);
-            Collider collider4 = (Collider)new Hitbox(20f, 1f, -10f, 10f);
+            Collider = new Hitbox(20f, 18f, -10f, -8f);
+            Collider leftSide = new Hitbox(1f, 20f, -11f, -10f);
+            Collider rightSide = new Hitbox(1f, 20f, 10f, -10f);
+            Collider topSide = new Hitbox(20f, 1f, -10f, -11f);
+            Collider bottomSide = new Hitbox(20f, 1f, -10f, 10f);
             // Left strip launches left and up by sideHitLift; with the default 0.4 and power 350
             // that is (-350, -140) before boosting.
-            Add((Component)new PlayerCollider((Action<Player>)(p => OnPlayer(p, new Vector2(-1f, -sideHitLift), new Vector2(-15f,  6f), -Vector2.UnitX)), collider1));
-            Add((Component)new PlayerCollider((Action<Player>)(p => OnPlayer(p, new Vector2(1f,  -sideHitLift), new Vector2(14f, 6f), Vector2.UnitX)), collider2));
-            Add((Component)new PlayerCollider((Action<Player>)(p => OnPlayer(p, new Vector2(0.0f, -1f), new Vector2(0.0f, -8f), -Vector2.UnitY)), collider3));
-            Add((Component)new PlayerCollider((Action<Player>)(p => OnPlayer(p, new Vector2(0.0f, 1f), new Vector2(0.0f, 21f), Vector2.UnitY)), collider4));
+            Add(new PlayerCollider(p => OnPlayer(p, new Vector2(-1f, -sideHitLift), new Vector2(-15f,  6f), -Vector2.UnitX), leftSide));
+            Add(new PlayerCollider(p => OnPlayer(p, new Vector2(1f,  -sideHitLift), new Vector2(14f, 6f), Vector2.UnitX), rightSide));
+            Add(new PlayerCollider(p => OnPlayer(p, new Vector2(0.0f, -1f), new Vector2(0.0f, -8f), -Vector2.UnitY), topSide));
+            Add(new PlayerCollider(p => OnPlayer(p, new Vector2(0.0f, 1f), new Vector2(0.0f, 21f), Vector2.UnitY), bottomSide));
             string path = "melvariaCustomCardinalBumper_" + _sprite;
-            Add((Component)(sprite = GFX.SpriteBank.Create(path)));
-            Add((Component)(light = new VertexLight(Color.Teal, 1f, 16, 32)));
-            Add((Component)new VertexLight(Color.Orange, 1f, 16, 32));
-            Add((Component)(bloom = new BloomPoint(0.5f, 16f)));
-            Add((Component)new DashListener(new Action<Vector2>(OnDash)));
+            Add(sprite = GFX.SpriteBank.Create(path));
+            Add(light = new VertexLight(Color.Teal, 1f, 16, 32));
+            Add(new VertexLight(Color.Orange, 1f, 16, 32));
+            Add(bloom = new BloomPoint(0.5f, 16f));
+            Add(new DashListener(OnDash));
         }
 
         public override void Update()
@@ -105,10 +105,10 @@ namespace Celeste.Mod.Code.Entities
             {
                 hitAnimLerp = Calc.Approach(hitAnimLerp, 0, Engine.DeltaTime / indicatorFadeTime);
             }
-            if ((double)respawnTimer > 0.0)
+            if (respawnTimer > 0f)
             {
                 respawnTimer -= Engine.DeltaTime;
-                if ((double)respawnTimer <= 0.0)
+                if (respawnTimer <= 0f)
                 {
                     // Fragile bumpers break when the respawn delay ends instead of coming back on.
                     if (fragile) 
@@ -142,7 +142,7 @@ namespace Celeste.Mod.Code.Entities
         {
             // While respawning or once broken, further touches are ignored, so one hit yields one
             // launch.
-            if ((double)respawnTimer > 0.0 || Broken)
+            if (respawnTimer > 0f || Broken)
                 return;
 
             Audio.Play("event:/game/06_reflection/pinballbumper_hit", Position);
@@ -185,9 +185,9 @@ namespace Celeste.Mod.Code.Entities
         public void CardinalLaunch(Player player, Vector2 launchVector)
         {
             player.varJumpTimer = 0f;
-            // Entering state 7 and then returning to 0 resets the current state before speed is
+            // Entering the launch state and then returning to normal resets the current state before speed is
             // applied.
-            player.StateMachine.State = 7;
+            player.StateMachine.State = Player.StLaunch;
             player.AutoJump = true;
             Input.Rumble(RumbleStrength.Strong, RumbleLength.Medium);
             Celeste.Freeze(0.1f);
@@ -216,7 +216,7 @@ namespace Celeste.Mod.Code.Entities
             SlashFx.Burst(Center, vector.Angle());
             player.RefillStamina();
             player.Speed = vector;
-            player.StateMachine.State = 0;
+            player.StateMachine.State = Player.StNormal;
         }
 
         public void Break()
