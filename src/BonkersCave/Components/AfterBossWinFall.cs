@@ -8,8 +8,6 @@ namespace Celeste.Mod.BonkersCave.Components;
 /// </summary>
 public class AfterBossWinFall : Component
 {
-    private const int StFall = 18;
-
     public AfterBossWinFall() : base(true, false)
     {
     }
@@ -19,7 +17,7 @@ public class AfterBossWinFall : Component
         base.Update();
         if (Entity is not Player player || player.Scene is not Level)
             return;
-        player.StateMachine.State = StFall;
+        player.StateMachine.State = Player.StFall;
         RemoveSelf();
     }
 }

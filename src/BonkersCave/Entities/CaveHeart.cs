@@ -41,7 +41,7 @@ public class CaveHeart : Entity {
             if (Visible && anim == "spin") {
                 Audio.Play("event:/new_content/game/10_farewell/fakeheart_pulse", Position);
                 ScaleWiggler.Start();
-                ((Level)base.Scene).Displacement.AddBurst(Position, 0.35f, 8f, 48f, 0.25f, null, null);
+                ((Level)Scene).Displacement.AddBurst(Position, 0.35f, 8f, 48f, 0.25f);
             }
         };
         Collider = new Hitbox(16f, 16f, -8f, -8f);
@@ -93,7 +93,7 @@ public class CaveHeart : Entity {
             return;
         // Ignores touches during a freeze, which Collect itself causes, so a held contact cannot
         // bounce the player mid-collection.
-        if (((Level) base.Scene).Frozen) {
+        if (((Level)Scene).Frozen) {
             return;
         }
         if (player.DashAttacking) {
@@ -194,8 +194,8 @@ public class CaveHeart : Entity {
         player.Position = this.Position;
         this.SetDarkness(this.levelBaseDarknessAlpha);
         Engine.TimeRate = 1f;
-        // Hands the player straight to state 18 once time resumes at normal speed.
-        player.StateMachine.State = 18;
+        // Hands the player straight to the fall state once time resumes at normal speed.
+        player.StateMachine.State = Player.StFall;
         yield return null;
 
         player.CleanUpTriggers();
