@@ -486,11 +486,11 @@ namespace Celeste.Mod.BonkersCave.Boss
             movementCounter.X += moveH;
             // Whole pixels are moved at once and the fraction is kept in movementCounter, as with
             // the engine's own move methods.
-            int num = (int)Math.Round(movementCounter.X);
-            if (num != 0)
+            int pixels = (int)Math.Round(movementCounter.X);
+            if (pixels != 0)
             {
-                movementCounter.X -= num;
-                return NEW_MoveHExactCollideSolids(num, thruDashBlocks, onCollide);
+                movementCounter.X -= pixels;
+                return NEW_MoveHExactCollideSolids(pixels, thruDashBlocks, onCollide);
             }
             return false;
         }
@@ -498,11 +498,11 @@ namespace Celeste.Mod.BonkersCave.Boss
         {
             LiftSpeed.Y = Engine.DeltaTime == 0f ? 0f : (moveV / Engine.DeltaTime);
             movementCounter.Y += moveV;
-            int num = (int)Math.Round(movementCounter.Y);
-            if (num != 0)
+            int pixels = (int)Math.Round(movementCounter.Y);
+            if (pixels != 0)
             {
-                movementCounter.Y -= num;
-                return NEW_MoveVExactCollideSolids(num, thruDashBlocks, onCollide);
+                movementCounter.Y -= pixels;
+                return NEW_MoveVExactCollideSolids(pixels, thruDashBlocks, onCollide);
             }
             return false;
         }
@@ -517,7 +517,7 @@ namespace Celeste.Mod.BonkersCave.Boss
             while (moveH != 0)
             {
                 IEnumerable<Solid> hits = CollideAll<Solid>(Position + Vector2.UnitX * sign).Cast<Solid>();
-                foreach (Solid s in hits.Cast<Solid>())
+                foreach (Solid s in hits)
                 {
                     if(thruDashBlocks && s is DashBlock)
                     {
@@ -531,12 +531,9 @@ namespace Celeste.Mod.BonkersCave.Boss
                         BossBlock b = (BossBlock)s;
                         b.Break(null, true, false, false, false);
                     }
-                    else if(s is PowerCrystal)
+                    else if(s is PowerCrystal crys)
                     {
-                        if(s is PowerCrystal crys)
-                        {
-                            crys.Break();
-                        }
+                        crys.Break();
                     }
                 }
                 exactHit = hits.FirstOrDefault(e => CanCollideWith(e, thruDashBlocks));
@@ -574,7 +571,7 @@ namespace Celeste.Mod.BonkersCave.Boss
                 IEnumerable<Platform> hits = CollideAll<Solid>(Position + Vector2.UnitY * sign).Cast<Platform>();
                 if(thruDashBlocks)
                 {
-                    foreach (Platform p in hits.Cast<Platform>())
+                    foreach (Platform p in hits)
                     {
                         if (p is DashBlock)
                         {

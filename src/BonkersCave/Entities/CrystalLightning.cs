@@ -53,12 +53,11 @@ public class CrystalLightning : Entity {
     }
 
     public override void Render() {
-        Camera camera = ((Level) base.Scene).Camera;
+        Camera camera = ((Level)Scene).Camera;
         for (int j = 0; j < this.electricityColorsLerped.Length; j++) {
             this.electricityColorsLerped[j] = Color.Lerp(this.electricityColors[j], Color.White, this.Fade);
         }
         int index = 0;
-        uint levelSeed = leapSeed;
         foreach (Edge edge in this.edges) {
             if (edge.Visible) {
                 this.DrawSimpleLightning(ref index, ref this.edgeVerts, this.edgeSeed, edge.A, edge.B, this.electricityColorsLerped[0], 1f + this.Fade*3f);
@@ -67,7 +66,7 @@ public class CrystalLightning : Entity {
         }
         if (index > 0) {
             GameplayRenderer.End();
-            GFX.DrawVertices(camera.Matrix, this.edgeVerts, index, null, null);
+            GFX.DrawVertices(camera.Matrix, this.edgeVerts, index);
             GameplayRenderer.Begin();
         }
     }
@@ -111,7 +110,7 @@ public class CrystalLightning : Entity {
             if (progress < length) {
                 // Alternating sides with a random offset of 0 to 4 pixels makes the zigzag; the
                 // last step snaps to b.
-                segmentEnd += (float)side * pointAwayFromLine * rand - pointAwayFromLine;
+                segmentEnd += side * pointAwayFromLine * rand - pointAwayFromLine;
             } else {
                 segmentEnd = b;
             }

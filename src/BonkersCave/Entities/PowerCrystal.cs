@@ -241,13 +241,12 @@ namespace Celeste.Mod.BonkersCave.Entities
         public override void MoveHExact(int move)
         {
             GetRiders();
-            Player entity = null;
-            entity = Scene.Tracker.GetEntity<Player>();
+            Player player = Scene.Tracker.GetEntity<Player>();
             // A player moving the same way as the crystal and just above its leading edge is
             // nudged down one pixel so it stays on it.
-            if (entity != null && Input.MoveX.Value == Math.Sign(move) && Math.Sign(entity.Speed.X) == Math.Sign(move) && !riders.Contains(entity) && CollideCheck(entity, Position + Vector2.UnitX * move - Vector2.UnitY))
+            if (player != null && Input.MoveX.Value == Math.Sign(move) && Math.Sign(player.Speed.X) == Math.Sign(move) && !riders.Contains(player) && CollideCheck(player, Position + Vector2.UnitX * move - Vector2.UnitY))
             {
-                entity.MoveV(1f);
+                player.MoveV(1f);
             }
 
             X += move;
@@ -303,39 +302,39 @@ namespace Celeste.Mod.BonkersCave.Entities
             Y += move;
             if (Collidable)
             {
-                foreach (Actor entity in Scene.Tracker.GetEntities<Actor>())
+                foreach (Actor actor in Scene.Tracker.GetEntities<Actor>())
                 {
-                    if (!entity.AllowPushing)
+                    if (!actor.AllowPushing)
                     {
                         continue;
                     }
 
-                    bool collidable = entity.Collidable;
-                    entity.Collidable = true;
-                    if (!entity.TreatNaive && CollideCheck(entity, Position))
+                    bool collidable = actor.Collidable;
+                    actor.Collidable = true;
+                    if (!actor.TreatNaive && CollideCheck(actor, Position))
                     {
                         Collidable = false;
-                        entity.MoveVExact(move, entity.SquishCallback, this);
-                        entity.LiftSpeed = LiftSpeed;
+                        actor.MoveVExact(move, actor.SquishCallback, this);
+                        actor.LiftSpeed = LiftSpeed;
                         Collidable = true;
                     }
-                    else if (riders.Contains(entity))
+                    else if (riders.Contains(actor))
                     {
                         Collidable = false;
-                        if (entity.TreatNaive)
+                        if (actor.TreatNaive)
                         {
-                            entity.NaiveMove(Vector2.UnitY * move);
+                            actor.NaiveMove(Vector2.UnitY * move);
                         }
                         else
                         {
-                            entity.MoveVExact(move);
+                            actor.MoveVExact(move);
                         }
 
-                        entity.LiftSpeed = LiftSpeed;
+                        actor.LiftSpeed = LiftSpeed;
                         Collidable = true;
                     }
 
-                    entity.Collidable = collidable;
+                    actor.Collidable = collidable;
                 }
             }
 

@@ -44,7 +44,7 @@ public class PowerWave : Entity {
 
         Add(sprite = GFX.SpriteBank.Create("melvariaBonkersCavePowerWave"));
         // The sprite's height is stretched to cover the wave width.
-        sprite.Scale.Y = width / (float)sprite.Height;
+        sprite.Scale.Y = width / sprite.Height;
         sprite.Rotation = Calc.Angle(dir);
         // The collider is a line of 8px circles across the travel direction, mirrored about the
         // centre. For width 48, the loop runs 3 times and gives 6 circles, whose centres lie 4, 12
@@ -58,7 +58,7 @@ public class PowerWave : Entity {
         }
         Collider = new ColliderList(circles.ToArray());
 
-        Add(playerCollider = new PlayerCollider(OnPlayerCollide, null, null));
+        Add(playerCollider = new PlayerCollider(OnPlayerCollide));
     }
 
     public override void Added(Scene scene) {

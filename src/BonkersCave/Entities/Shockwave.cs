@@ -60,13 +60,11 @@ class Shockwave : Entity {
                 // Jumping to 200 ms in the timeline starts the strike at its loud part.
                 sound.setTimelinePosition(200); // Sound starts at the loudest spot, so just find the loudest
                 sound.setVolume(0.2f); // But still reduce it
-                sound = null;
             } else {
                 Audio.Play("event:/game/00_prologue/fallblock_first_impact");
                 EventInstance eventInstance = Audio.Play("event:/new_content/game/10_farewell/lightning_strike");
                 eventInstance.setTimelinePosition(200);
                 eventInstance.setVolume(0.7f);
-                eventInstance = null;
             }
         }
         
