@@ -2,7 +2,6 @@ using Celeste.Mod.BonkersCave.Events;
 using Celeste.Mod.BonkersCave.Entities;
 using Celeste.Mod.Entities;
 using Celeste.Mod.Code;
-using MonoMod.Cil;
 using System.Collections;
 using System.Collections.Generic;
 using Monocle;

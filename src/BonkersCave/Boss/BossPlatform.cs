@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using MonoMod.Utils;
 using System.Runtime.CompilerServices;
-using static Celeste.Wire;
 
 namespace Celeste.Mod.BonkersCave.Boss
 {

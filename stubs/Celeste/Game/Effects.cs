@@ -183,8 +183,3 @@ public static class Dialog
         return Regex.Replace(Regex.Replace(text, @"\{[^}]*\}", ""), @"\s+", " ").Trim();
     }
 }
-
-// Only named by `using static Celeste.Wire;`.
-public class Wire
-{
-}

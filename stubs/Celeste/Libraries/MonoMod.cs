@@ -18,14 +18,6 @@ namespace MonoMod.Utils
     }
 }
 
-namespace MonoMod.Cil
-{
-    // The mod only writes `using MonoMod.Cil;`; a namespace needs a type to exist.
-    internal class Placeholder
-    {
-    }
-}
-
 namespace MonoMod.RuntimeDetour
 {
     // The mod only writes `using MonoMod.RuntimeDetour;`; a namespace needs a type to exist.
