@@ -647,7 +647,7 @@ namespace Celeste.Mod.BonkersCave.Boss {
 
                 // The floor rises from below at the same moment as the second clap shockwave, not
                 // after a raise-arms pose.
-                AddRespawnFloorImmedate(anim, t);
+                AddRespawnFloorImmediate(anim, t);
 
                 t += 0.6f;
                 anim.AddKF("head", new Vector2(0, 8), t, Ease.CubeInOut);
@@ -680,7 +680,7 @@ namespace Celeste.Mod.BonkersCave.Boss {
                 t += 2.2f;
                 anim.AddEvent(t, () => {
                     // The floor_mid raised here has no BreakOthersOnCollide, the same as in
-                    // AddRespawnFloorImmedate.
+                    // AddRespawnFloorImmediate.
                     var block = PullBlockFromFloor(anim.Level, "floor_mid", 0.4f, false);
                 });
                 return anim;
@@ -861,8 +861,8 @@ namespace Celeste.Mod.BonkersCave.Boss {
                 anim.AddEvent(t, () => {
                     var lft = BossBlockSpawner.FindAndCreate(anim.Level, "floor_nearleft", true);
                     var rgt = BossBlockSpawner.FindAndCreate(anim.Level, "floor_nearright", true);
-                    // The direction is a unit vector here and ×8 later. The magnitude is passed
-                    // through unchanged, and this code does not show how SlamDirection uses it.
+                    // SlamDirection probes in steps of this vector: one pixel here, so each block
+                    // stops at most 100 px out, and 8 px in the later slams.
                     lft.SlamDirection(-Vector2.UnitX, 0.5f, 100);
                     rgt.SlamDirection(Vector2.UnitX, 0.5f, 100);
                 });
@@ -985,10 +985,9 @@ namespace Celeste.Mod.BonkersCave.Boss {
                 anim.AddKF("trunk", new Vector2(0, 108), t, Ease.CubeInOut);
                 AddBigLaser(anim, ref t);
                 anim.AddEvent(t, () => {
-                    // Despite the variable name, this is the near-left block, pushed to the right.
-                    var rgt = BossBlockSpawner.FindAndCreate(anim.Level, "floor_nearleft", true);
-                    rgt.SlamDirection(Vector2.UnitX * 8f, 0.7f, 100);
-                    rgt.BreakOnImpact = true;
+                    var lft = BossBlockSpawner.FindAndCreate(anim.Level, "floor_nearleft", true);
+                    lft.SlamDirection(Vector2.UnitX * 8f, 0.7f, 100);
+                    lft.BreakOnImpact = true;
                 });
 
                 t += 0.8f;
@@ -1101,7 +1100,7 @@ namespace Celeste.Mod.BonkersCave.Boss {
                     }
                 });
                 t += 0.03f;
-                AddRespawnFloorImmedate(anim, t);
+                AddRespawnFloorImmediate(anim, t);
 
                 return anim;
             }
@@ -1213,11 +1212,11 @@ namespace Celeste.Mod.BonkersCave.Boss {
                     anim.AddKF("trunk", new Vector2(prevCenterX, 96f), t, Ease.CubeInOut);
 
                     anim.AddEvent(t, () => {
-                        MakeFallingGrenageRow(anim);
+                        MakeFallingGrenadeRow(anim);
                     });
                     AddBigLaser(anim, ref t);
                     anim.AddEvent(t, () => {
-                        MakeFallingGrenageRow(anim);
+                        MakeFallingGrenadeRow(anim);
                     });
                     t += 0.3f;
                     anim.AddKF("head", new Vector2(prevCenterX, 0f), t, Ease.CubeInOut);
@@ -1259,7 +1258,7 @@ namespace Celeste.Mod.BonkersCave.Boss {
                     }
                 });
                 t += 0.03f;
-                AddRespawnFloorImmedate(anim, t);
+                AddRespawnFloorImmediate(anim, t);
 
                 return anim;
             }
@@ -1400,17 +1399,17 @@ namespace Celeste.Mod.BonkersCave.Boss {
                 xPos = level.Bounds.Center.X;
                 return "floor_mid";
             }
-            float extreme = level.Bounds.Center.X;
+            float centerX = level.Bounds.Center.X;
             var hrz = new Dictionary<float, string>() {
-                { extreme + (-20 * 8), "floor_farleft" },
-                { extreme + (-10 * 8), "floor_nearleft" },
-                { extreme + (0 * 8), "floor_mid" },
-                { extreme + (10 * 8), "floor_nearright" },
-                { extreme + (20 * 8), "floor_farright" },
+                { centerX + (-20 * 8), "floor_farleft" },
+                { centerX + (-10 * 8), "floor_nearleft" },
+                { centerX + (0 * 8), "floor_mid" },
+                { centerX + (10 * 8), "floor_nearright" },
+                { centerX + (20 * 8), "floor_farright" },
             };
             float minDist = float.MaxValue;
             string minTag = "floor_mid";
-            xPos = extreme;
+            xPos = centerX;
             foreach (var kvp in hrz) {
                 float dist = Math.Abs(player.Position.X - kvp.Key);
                 // Strict comparison means that on an exact tie the slot met first in enumeration
@@ -1797,7 +1796,7 @@ namespace Celeste.Mod.BonkersCave.Boss {
             anim.AddEvent(t, () => {
                 RemoveEverything(anim.Level);
             });
-            AddRespawnFloorImmedate(anim, t + 0.017f);
+            AddRespawnFloorImmediate(anim, t + 0.017f);
         }
         /// <summary>
         /// Breaks every tracked BossBlock, ends every PowerEmitter and removes every BossBeam in
@@ -1910,7 +1909,7 @@ namespace Celeste.Mod.BonkersCave.Boss {
         /// Raises all five floor blocks from below the screen at a single time without touching the
         /// pose or `t`. As in AddRespawnFloor, only the four outer blocks get BreakOthersOnCollide.
         /// </summary>
-        private static void AddRespawnFloorImmedate(BossAnimation anim, float t) {
+        private static void AddRespawnFloorImmediate(BossAnimation anim, float t) {
             anim.AddEvent(t, () => {
                 var blkiln = PullBlockFromFloor(anim.Level, "floor_nearleft", 0.3f, false);
                 var blkirn = PullBlockFromFloor(anim.Level, "floor_nearright", 0.3f, false);
@@ -1925,12 +1924,12 @@ namespace Celeste.Mod.BonkersCave.Boss {
         }
 
         // makes a row of crystal grenades fall from above the screen, leaving a gap near the player
-        private static void MakeFallingGrenageRow(BossAnimation anim) {
+        private static void MakeFallingGrenadeRow(BossAnimation anim) {
             var player = anim.Level.Tracker.GetEntity<Player>();
             if (player is null) return;
 
-            float Center = player.Position.X;
-            float OffsetX = Calc.Choose(anim.Sprite.Random, -1, 1) * 48f + Center;
+            float playerX = player.Position.X;
+            float gapCenterX = Calc.Choose(anim.Sprite.Random, -1, 1) * 48f + playerX;
             float left = anim.Level.Bounds.Left + 48;
             float right = anim.Level.Bounds.Right - 48;
             float step = 24;
@@ -1938,12 +1937,12 @@ namespace Celeste.Mod.BonkersCave.Boss {
             for (float x = left; x < right; x += step) {
                 // This skips any x within 32 px of the gap centre. With a 24 px step that usually
                 // removes two or three grenades.
-                if (MathF.Abs(x - OffsetX) < 0.5f * avoidance) continue;
+                if (MathF.Abs(x - gapCenterX) < 0.5f * avoidance) continue;
                 Vector2 point = new Vector2(x, anim.Level.Bounds.Top - 16);
                 // Each grenade's curve control point is jittered between 32 px up and 16 px down,
                 // so the row does not fall in a perfectly straight line.
-                Vector2 delta = point + Vector2.UnitY * Calc.Range(anim.Sprite.Random, -32, 16);
-                var grenade = new CrystalGrenade(point, point + Vector2.UnitY * 200f, delta, 150f) {
+                Vector2 control = point + Vector2.UnitY * Calc.Range(anim.Sprite.Random, -32, 16);
+                var grenade = new CrystalGrenade(point, point + Vector2.UnitY * 200f, control, 150f) {
                     Quiet = true,
                 };
                 anim.Level.Add(grenade);

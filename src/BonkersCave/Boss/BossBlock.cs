@@ -167,12 +167,12 @@ namespace Celeste.Mod.BonkersCave.Boss
             // may still be 0 this frame.
             lerpAtLastMove = 0;
         }
-        public void Follow(Entity target, Rectangle bounds, float approachTime, bool reduceApproactTime = false)
+        public void Follow(Entity target, Rectangle bounds, float approachTime, bool reduceApproachTime = false)
         {
             this.followApproachTime = approachTime;
             followBounds = bounds;
             following = target;
-            followReduceApproachTime = reduceApproactTime;
+            followReduceApproachTime = reduceApproachTime;
             // Ending the timed move makes moveLerp read 1, so the follow branch in
             // DoMovementUpdate is the only thing that moves the block.
             moveEndTime = moveStartTime;

@@ -331,7 +331,7 @@ namespace Celeste.Mod.BonkersCave.Boss
         /// </summary>
         private void OnGoToNextPhase()
         {
-            Sprite.DectivateCollidablePart();
+            Sprite.DeactivateCollidablePart();
             Phase++;
             // When the last phase ends, the setter has already switched to Dying. This branch sets
             // the same state again.
@@ -352,7 +352,7 @@ namespace Celeste.Mod.BonkersCave.Boss
                 yield return null;
             // Left undashed for 5 s, the stun ends: the dashable part closes and the boss goes
             // back to Idle and its attacks.
-            Sprite.DectivateCollidablePart();
+            Sprite.DeactivateCollidablePart();
             StateMachine.State = stIdle;
         }
 

@@ -182,7 +182,7 @@ class BossSprite : Component
         DashablePart.BecomeCollidable();
     }
 
-    internal void DectivateCollidablePart()
+    internal void DeactivateCollidablePart()
     {
         DashablePart.BecomeNonCollidable();
     }
